@@ -1,7 +1,6 @@
-using LordaRex;
 using Xunit;
 
-namespace Convert5000.Selveto.Tests
+namespace LordaRex.Tests
 {
     public class VendorTests
     {
