@@ -53,6 +53,8 @@ namespace LordaRex.Tests
         public void ReadsPortDirectionsFromTheSelvetoSideWhenSelvetoEditedTheFile()
         {
             Assert.Equal(new[] { "Start:Output", "Busy:Input" }, Directions(Load(File("Selveto", "", Ports, ""))));
+            Assert.Equal(new[] { "Start:Input", "Busy:Output" },
+                Directions(Load(File("Selveto", "", Ports, "").Replace(" LastEditedCompany='Selveto'", ""))));
         }
 
         [Fact]

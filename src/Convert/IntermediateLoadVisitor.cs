@@ -114,7 +114,7 @@ namespace LordaRex
 
     public void Visit(Parameter param, XmlNode node)
     {
-      bool RSLogix5000 = node.OwnerDocument.DocumentElement.Attributes["LastEditedCompany"].Value == "Selveto";
+      bool RSLogix5000 = node.OwnerDocument.DocumentElement.Attributes["LastEditedCompany"]?.Value == "Selveto";
       param.Name = XML.ReadAttribute("Name", node);
       param.DataType = new DataType(DataTypeMapping.GetImportName(XML.ReadAttribute("Type", node)));
       string direction = XML.ReadAttribute("Direction", node);
