@@ -12,11 +12,11 @@ namespace LordaRex
     {
         public virtual XmlNode Visit(Project project)
         {
-            return XML.CreateNode("IntermediateContent", new XAttribute[4] { 
+            return XML.CreateNode("IntermediateContent", new XAttribute[] { 
                 new XAttribute("SchemaRevision", "2.0"), 
                 new XAttribute("LastEdited", XmlConvert.ToString(DateTime.Now, XmlDateTimeSerializationMode.Utc)), 
                 new XAttribute("LastEditedUser", Environment.UserName), 
-                new XAttribute("LastEditedCompany", "Fenlevio")}, new XmlNode[2] {
+                new XAttribute("LastEditedCompany", "Fenlevio")}, new XmlNode[] {
                 XML.CreateNode("ReferenceContent", XML.CreateNode("Types", CreateTypesNodes(project.DataTypes)), XML.CreateNode("Devices", CreateDevicesNodes(project.AddOnInstructions))),
                 XML.CreateNode("InstanceContent", XML.CreateNode("Instances", CreateTagsNodes(project.Tags)))
             });
@@ -24,7 +24,7 @@ namespace LordaRex
 
         public virtual XmlNode Visit(DataType dataType)
         {
-            return CreateItemNode("Type", dataType, new XAttribute[2]{
+            return CreateItemNode("Type", dataType, new XAttribute[]{
                 new XAttribute("Uuid1", string.Empty),
                 new XAttribute("Uuid2", string.Empty)}, 
                 CreateMemberNodes(dataType.Members));
@@ -32,8 +32,8 @@ namespace LordaRex
 
         public virtual XmlNode Visit(Tag tag)
         {
-            return CreateItemNode("Instance", tag, new XAttribute[5] { 
-                new XAttribute("Type", DataTypeMapping.GetExportName(((Logix5000Item)tag.DataType).Name)),
+            return CreateItemNode("Instance", tag, new XAttribute[] { 
+                new XAttribute("Type", DataTypeMapping.GetExportName(tag.DataType.Name)),
                 new XAttribute("Uuid1", string.Empty),
                 new XAttribute("Uuid2", string.Empty),
                 new XAttribute("TypeID1", string.Empty),
@@ -42,7 +42,7 @@ namespace LordaRex
 
         public virtual XmlNode Visit(AddOnInstruction aoi)
         {
-            return CreateItemNode("Device", aoi, new XAttribute[2] { 
+            return CreateItemNode("Device", aoi, new XAttribute[] { 
                 new XAttribute("Uuid1", string.Empty),
                 new XAttribute("Uuid2", string.Empty) }, 
                 CreateParameterNodes(aoi.Parameters));
@@ -63,7 +63,7 @@ namespace LordaRex
             }
 
             return CreateItemNode("Port", param, new XAttribute[]{
-                new XAttribute("Type", DataTypeMapping.GetExportName(((Logix5000Item)((Tag)param).DataType).Name)),
+                new XAttribute("Type", DataTypeMapping.GetExportName(param.DataType.Name)),
                 new XAttribute("Direction", direction),
                 new XAttribute("Uuid1", string.Empty),
                 new XAttribute("Uuid2", string.Empty),
@@ -112,9 +112,9 @@ namespace LordaRex
                     continue;
                 }
 
-                XmlNode memberNode = XML.CreateNode("SubType", new XAttribute[6]{
-                    new XAttribute("Name", ((Logix5000Item)tag).Name),
-                    new XAttribute("Type", DataTypeMapping.GetExportName(((Logix5000Item)tag.DataType).Name)),
+                XmlNode memberNode = XML.CreateNode("SubType", new XAttribute[]{
+                    new XAttribute("Name", tag.Name),
+                    new XAttribute("Type", DataTypeMapping.GetExportName(tag.DataType.Name)),
                     new XAttribute("Uuid1", string.Empty),
                     new XAttribute("Uuid2", string.Empty),
                     new XAttribute("TypeID1", string.Empty),
@@ -159,7 +159,7 @@ namespace LordaRex
             List<XmlNode> nodes = new List<XmlNode>();
             foreach (DataType type in nameIndexedList)
             {
-                if (DataTypeMapping.ExportConversions.Contains(((Logix5000Item)type).Name))
+                if (DataTypeMapping.ExportConversions.Contains(type.Name))
                 {
                     continue;
                 }
@@ -181,7 +181,7 @@ namespace LordaRex
 
         public XmlNode CreateItemNode(string name, Logix5000Item item, XAttribute[] attributes, params XmlNode[] childNodes)
         {
-            XmlNode itemNode = XML.CreateNode(name, new XAttribute[1] { new XAttribute("Name", ((Logix5000Item)item).Name) });
+            XmlNode itemNode = XML.CreateNode(name, new XAttribute[] { new XAttribute("Name", item.Name) });
             if (attributes != null)
             {
                 foreach (XAttribute attrb in attributes)

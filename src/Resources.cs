@@ -14,10 +14,8 @@ namespace LordaRex
 
     public static Image LoadImage(string imageName)
     {
-      Stream stream = null;
-
       Assembly thisAssembly = Assembly.GetExecutingAssembly();
-      stream = thisAssembly.GetManifestResourceStream(string.Format("LordaRex.Resources.{0}", imageName));
+      Stream stream = thisAssembly.GetManifestResourceStream(string.Format("LordaRex.Resources.{0}", imageName));
       return Image.FromStream(stream);
     }
   }

@@ -667,7 +667,7 @@ namespace LordaRex
                     {
                         if (publishedData.SelectSingleNode(string.Format("{0}[@Name='{1}']", newChr.Name, newChr.Attributes["Name"].Value)) != null)
                         {
-                            System.Xml.XmlNode newChrCopy = newChr; 
+                            XmlNode newChrCopy = newChr;
                             XmlNode oldChr = publishedData.SelectSingleNode(string.Format("{0}[@Name='{1}']", newChr.Name, newChr.Attributes["Name"].Value));
                             SaveAttributes(oldChr, ref newChrCopy);
                         }

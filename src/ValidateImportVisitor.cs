@@ -9,13 +9,13 @@ namespace LordaRex
     {
         #region Declarations
 
-        RSLogix5000Interface.DataTypes.Project localProject;
+        Project localProject;
 
         #endregion
 
         #region Constructors
 
-        public ValidateImportVisitor(RSLogix5000Interface.DataTypes.Project LocalProject)
+        public ValidateImportVisitor(Project LocalProject)
         {
             this.localProject = LocalProject;
         }

@@ -7,7 +7,7 @@ namespace LordaRex
 {
   class ValidatePublishVisitor : IValidateVisitor
   {
-    public void Visit(RSLogix5000Interface.DataTypes.Project proj, Project selectedProject, ref ValidationExceptionList errors)
+    public void Visit(Project proj, Project selectedProject, ref ValidationExceptionList errors)
     {
       // Visit all UDTs
       foreach (DataType d in proj.DataTypes)
