@@ -8,7 +8,7 @@ namespace LordaRex
         void Visit(Project proj, Project selectedProject, ref ValidationExceptionList errors);
         void Visit(DataType dataType, Project proj, Project selectedProject, ref ValidationExceptionList errors);
         void Visit(Tag tag, Project proj, Project selectedProject, ref ValidationExceptionList errors);
-        void Visit(AddOnInstruction aoi, Project proj, Project selectedProject, ref ValidationExceptionList erros);
+        void Visit(AddOnInstruction aoi, Project proj, Project selectedProject, ref ValidationExceptionList errors);
         void Visit(Parameter param, AddOnInstruction aoi, Project proj, Project selectedProject, ref ValidationExceptionList errors);
     }
 }

@@ -114,14 +114,14 @@ namespace LordaRex
 
     public void Visit(Parameter param, XmlNode node)
     {
-      bool RSLogix5000 = node.OwnerDocument.DocumentElement.Attributes["LastEditedCompany"]?.Value == "Selveto";
+      bool editedBySelveto = node.OwnerDocument.DocumentElement.Attributes["LastEditedCompany"]?.Value == "Selveto";
       param.Name = XML.ReadAttribute("Name", node);
       param.DataType = new DataType(DataTypeMapping.GetImportName(XML.ReadAttribute("Type", node)));
       string direction = XML.ReadAttribute("Direction", node);
       if (direction == "In")
-        direction = RSLogix5000 ? "Output" : "Input";
+        direction = editedBySelveto ? "Output" : "Input";
       else if (direction == "Out")
-        direction = RSLogix5000 ? "Input" : "Output";
+        direction = editedBySelveto ? "Input" : "Output";
       param.Direction = (ParamDirection)System.Enum.Parse(typeof(ParamDirection), direction);
       // since RSLogix5000's types for AddOnInstructions are limited to Native types, force types not supported in native types to force trucking
       if (param.DataType.Name != NativeTypes.BOOL.Name && param.DataType.Name != NativeTypes.SINT.Name &&

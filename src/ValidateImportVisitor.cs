@@ -15,9 +15,9 @@ namespace LordaRex
 
         #region Constructors
 
-        public ValidateImportVisitor(Project LocalProject)
+        public ValidateImportVisitor(Project localProject)
         {
-            this.localProject = LocalProject;
+            this.localProject = localProject;
         }
 
         #endregion
@@ -134,15 +134,15 @@ namespace LordaRex
             {
                 if (localProject.DataTypes.Contains(dataType) == false)
                 {
-                    bool BSomeValidMembers = false;
+                    bool someValidMembers = false;
                     foreach (Tag member in dataType.Members)
                     {
                         if (errors.Filter(member).Count == 0)
                         {
-                            BSomeValidMembers = true;
+                            someValidMembers = true;
                         }
                     }
-                    if (BSomeValidMembers == false)
+                    if (someValidMembers == false)
                     {
                         errors.Add(new ValidationException<DataType>(dataType, String.Format("The Data Type '{0}' needs to be imported.  However, it does not contain any valid members that can be imported.", dataType.Name)));
                     }
@@ -229,15 +229,15 @@ namespace LordaRex
             {
                 if (localProject.AddOnInstructions.Contains(aoi) == false)
                 {
-                    bool BSomeValidParameters = false;
+                    bool someValidParameters = false;
                     foreach (Parameter parameter in aoi.Parameters)
                     {
                         if (errors.Filter(parameter).Count == 0)
                         {
-                            BSomeValidParameters = true;
+                            someValidParameters = true;
                         }
                     }
-                    if (BSomeValidParameters == false)
+                    if (someValidParameters == false)
                     {
                         errors.Add(new ValidationException<AddOnInstruction>(aoi, String.Format("The Add-On Instruction '{0}' needs to be imported.  However, it does not contain any valid parameters that can be imported.", aoi.Name), ValidationSeverity.Warning));
                     }

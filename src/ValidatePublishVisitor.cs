@@ -52,13 +52,13 @@ namespace LordaRex
         errors.Add(new ValidationException<Tag>(tag, string.Format("The tag '{0}' has a data type of '{1}', but only Add-On Instruction-backed tags are supported by SELVETO Automation.", tag.Name, tag.DataType.Name), ValidationSeverity.Warning));
     }
 
-    public void Visit(AddOnInstruction aoi, Project proj, Project selectedProject, ref ValidationExceptionList erros)
+    public void Visit(AddOnInstruction aoi, Project proj, Project selectedProject, ref ValidationExceptionList errors)
     {
       if (aoi.Encrypted)
-        erros.Add(new ValidationException<AddOnInstruction>(aoi, string.Format("{0} is source protected and cannot be published.", aoi.Name)));
+        errors.Add(new ValidationException<AddOnInstruction>(aoi, string.Format("{0} is source protected and cannot be published.", aoi.Name)));
 
       foreach (Parameter p in aoi.Parameters)
-        Visit(p, aoi, proj, selectedProject, ref erros);
+        Visit(p, aoi, proj, selectedProject, ref errors);
     }
 
     public void Visit(Parameter param, AddOnInstruction aoi, Project proj, Project selectedProject, ref ValidationExceptionList errors)
